@@ -565,7 +565,7 @@ namespace Microsoft.Common
             try
             {
                 string tablesSql = "select [TABLE_SCHEMA]+'.' + [TABLE_Name] as tableName,[TABLE_SCHEMA] as [schema], [TABLE_Name] as tableShortName from information_schema.tables order by TABLE_SCHEMA, TABLE_NAME";
-                DataTable tables = ComEntitySQL.Select(tablesSql, (DbTransaction)_trans).Table;
+                DataTable tables = ComEntitySQLite.Select(tablesSql, (DbTransaction)_trans).Table;
                 string columnsSql = "select a.name, b.name as type, a.length, a.prec, a.scale from syscolumns a\r\nleft join systypes b on a.xusertype=b.xusertype \r\nwhere id=object_id('{0}')";
                 string createTypeSql = "CREATE TYPE {2} AS TABLE({3})";
                 string typesSql = "SELECT b.name as schemaName,a.name FROM sys.table_types a left join sys.schemas b on a.schema_id=b.schema_id";
@@ -638,7 +638,7 @@ namespace Microsoft.Common
                 wasOpen = false;
             }
             string sql = "select [TABLE_SCHEMA] as [Schema], [TABLE_SCHEMA]+'.' + [TABLE_Name] as TableName\r\nfrom information_schema.tables order by TABLE_SCHEMA, TABLE_NAME";
-            DataTable tables = ComEntitySQL.Select(sql, (DbConnection)_conn).Table;
+            DataTable tables = ComEntitySQLite.Select(sql, (DbConnection)_conn).Table;
             if (!wasOpen)
             {
                 _conn.Close();
@@ -853,7 +853,7 @@ namespace Microsoft.Common
             }
             return result;
         }
-        private static string m_killConnSQL = "create proc customer_stopConnections   \r\n@dbname varchar(200) --要关闭进程的数据库名   \r\nas \r\ndeclare @programName nvarchar(200),   \r\n@spid nvarchar(20)   \r\ndeclare cDblogin cursor for   \r\nselect cast(spid as varchar(20)) AS spid from master..sysprocesses where dbid=db_id(@dbname)   \r\nopen cDblogin  \r\nfetch next from cDblogin into  @spid   \r\nwhile @@fetch_status=0   \r\nbegin      \r\n--防止自己终止自己的进程    \r\n--否则会报错不能用KILL 来终止您自己的进程。     \r\nIF @spid <> @@SPID  \r\n   exec( 'stop   '+@spid)   \r\nfetch next from cDblogin into @spid   \r\nend       \r\nclose cDblogin   \r\ndeallocate cDblogin";
+        private static string m_killConnSQL = "create proc customer_stopConnections   \r\n@dbname varchar(200) --要关闭进程的数据库名   \r\nas \r\ndeclare @programName nvarchar(200),   \r\n@spid nvarchar(20)   \r\ndeclare cDblogin cursor for   \r\nselect cast(spid as varchar(20)) AS spid from master..sysprocesses where dbid=db_id(@dbname)   \r\nopen cDblogin  \r\nfetch next from cDblogin into  @spid   \r\nwhile @@fetch_status=0   \r\nbegin      \r\n--防止自己终止自己的进程    \r\n--否则会报错不能用KILL 来终止您自己的进程。     \r\nIF @spid <> @@SPID  \r\n   exec( 'KILL   '+@spid)   \r\nfetch next from cDblogin into @spid   \r\nend       \r\nclose cDblogin   \r\ndeallocate cDblogin";
         private static string m_connectionedProcessSQL = "select  COUNT(*) from  master..sysprocesses where spid>50 and db_name(dbid)='{0}'";
     }
 }

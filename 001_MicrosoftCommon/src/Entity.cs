@@ -493,10 +493,10 @@ namespace Microsoft.Common
                     {
                         if (_isCreateWhenNull)
                         {
-                            Type _itemType = _list.GetType().GetGenericArguments()[0];
+                            Type _itemType = _obj2.GetType().GetGenericArguments()[0];
                             _obj3 = Assemble.CreateInstance(_itemType);
                             SetProperty(_obj3, _sei.FieldName, _sei.FieldValue);
-                            _list.Add(_obj3);
+                            Assemble.Call(_obj2, "Add", _obj3);
                         }
                         else
                         {

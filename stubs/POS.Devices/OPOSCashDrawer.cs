@@ -1,0 +1,41 @@
+// Stand-in for the OPOS device controls (POS.Devices interop): no OPOS control or cash drawer
+// is on these machines.
+using System;
+
+namespace POS.Devices
+{
+    public interface OPOSCashDrawer
+    {
+        int ResultCode { get; }
+        int ResultCodeExtended { get; }
+        bool DeviceEnabled { get; set; }
+        bool DrawerOpened { get; }
+        int Open(string DeviceName);
+        int ClaimDevice(int Timeout);
+        int ReleaseDevice();
+        int Close();
+        int OpenDrawer();
+        int WaitForDrawerClose(int BeepTimeout, int BeepFrequency, int BeepDuration, int BeepDelay);
+    }
+
+    public class OPOSCashDrawerClass : OposDevice, OPOSCashDrawer
+    {
+        public bool DrawerOpened { get; private set; }
+
+        public int OpenDrawer()
+        {
+            DrawerOpened = true;
+            Console.Out.WriteLine("[cash drawer opened]");
+            return Result(OposConstants.OPOS_SUCCESS);
+        }
+
+        /// <summary>
+        /// No one is at the till here, so the drawer is closed at once.
+        /// </summary>
+        public int WaitForDrawerClose(int BeepTimeout, int BeepFrequency, int BeepDuration, int BeepDelay)
+        {
+            DrawerOpened = false;
+            return Result(OposConstants.OPOS_SUCCESS);
+        }
+    }
+}
