@@ -18,7 +18,7 @@ namespace Microsoft.Common
         /// <summary>
         /// 错误信息格式：{0} 方法名，{1} SQL语句，{2} 错误信息
         /// </summary>
-        protected static string m_errMessage = "{0} failed.\r\nSQL: {1}\r\nError: {2}";
+        protected const string m_errMessage = "{0} failed.\r\nSQL: {1}\r\nError: {2}";
 
         #region 查询--------------------------------------------------------
         /// <summary>
