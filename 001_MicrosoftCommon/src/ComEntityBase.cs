@@ -134,28 +134,8 @@ namespace Microsoft.Common
         /// </summary>
         private static SQLData Execute(string _sqlStr, List<DbParameter> _parameters, DbConnection _conn, DbTransaction _trans)
         {
-            if (_trans != null) _conn = _trans.Connection;
-            bool _wasOpen = true;
             SQLData _result = new SQLData();
-            try
-            {
-                DbCommand _command = CreateCommand(_sqlStr, _conn, _trans);
-                CopyParameters(_command, _parameters);
-                if (_conn.State == ConnectionState.Closed)
-                {
-                    _conn.Open();
-                    _wasOpen = false;
-                }
-                _result.Value = _command.ExecuteNonQuery();
-            }
-            catch (Exception ex)
-            {
-                throw new Exception(string.Format(m_errMessage, "Execute()", _sqlStr, ex.Message));
-            }
-            finally
-            {
-                if (!_wasOpen) _conn.Close();
-            }
+            _result.Value = Run("Execute()", _sqlStr, _parameters, _conn, _trans, _command => _command.ExecuteNonQuery());
             return _result;
         }
         #endregion
@@ -170,7 +150,7 @@ namespace Microsoft.Common
         protected static SQLData Insert(DataRow _row, string _asFieldsList, DbConnection _conn, DbTransaction _trans, string _appendCommand)
         {
             string _tableName = _row.Table.TableName;
-            DataTable _tableStruct = _trans == null ? GetTableStruct(_tableName, _conn) : GetTableStruct(_tableName, _trans);
+            DataTable _tableStruct = GetTableStruct(_tableName, _conn, _trans);
             DbCommand _command = CreateCommand("", _conn, _trans);
             string[] _fields = ConvertTableToAsList(_row.Table, _asFieldsList).Split(',');
             StringBuilder _fieldList = new StringBuilder();
@@ -297,21 +277,36 @@ namespace Microsoft.Common
         /// </summary>
         private static DataSet Fill(string _method, string _sqlStr, List<DbParameter> _parameters, DbConnection _conn, DbTransaction _trans, bool _isSchemaOnly)
         {
-            if (_trans != null) _conn = _trans.Connection;
             DataSet _ds = new DataSet();
+            Run(_method, _sqlStr, _parameters, _conn, _trans, _command =>
+            {
+                DbDataAdapter _adapter = DbProviderFactories.GetFactory(_command.Connection).CreateDataAdapter();
+                _adapter.SelectCommand = _command;
+                if (_isSchemaOnly) _adapter.FillSchema(_ds, SchemaType.Source);
+                else _adapter.Fill(_ds);
+                return null;
+            });
+            if (_ds.Tables.Count == 0) _ds.Tables.Add(new DataTable());
+            return _ds;
+        }
+
+        /// <summary>
+        /// 在连接（有事务时为事务的连接）上运行命令：连接关闭时打开并在结束后关闭，失败时包装错误信息
+        /// </summary>
+        private static object Run(string _method, string _sqlStr, List<DbParameter> _parameters, DbConnection _conn, DbTransaction _trans, Func<DbCommand, object> _action)
+        {
+            if (_trans != null) _conn = _trans.Connection;
             bool _wasOpen = true;
             try
             {
-                DbDataAdapter _adapter = DbProviderFactories.GetFactory(_conn).CreateDataAdapter();
-                _adapter.SelectCommand = CreateCommand(_sqlStr, _conn, _trans);
-                CopyParameters(_adapter.SelectCommand, _parameters);
+                DbCommand _command = CreateCommand(_sqlStr, _conn, _trans);
+                CopyParameters(_command, _parameters);
                 if (_conn.State == ConnectionState.Closed)
                 {
                     _conn.Open();
                     _wasOpen = false;
                 }
-                if (_isSchemaOnly) _adapter.FillSchema(_ds, SchemaType.Source);
-                else _adapter.Fill(_ds);
+                return _action(_command);
             }
             catch (Exception ex)
             {
@@ -321,8 +316,6 @@ namespace Microsoft.Common
             {
                 if (!_wasOpen) _conn.Close();
             }
-            if (_ds.Tables.Count == 0) _ds.Tables.Add(new DataTable());
-            return _ds;
         }
 
         private static SQLData CreateResult(DataSet _ds)

@@ -39,7 +39,7 @@ namespace POS.Devices
     public class OPOSPOSPrinterClass : OposDevice, OPOSPOSPrinter
     {
         private const int MAX_LINE_DOTS = 576;
-        private string _layout;
+        private XDocument _layout;
         private readonly Dictionary<int, int> _settings = new Dictionary<int, int>();
 
         public string ErrorString { get { return ""; } }
@@ -95,17 +95,16 @@ namespace POS.Devices
                 case OPOSPOSPrinterConstants.OPOS_DO_LOAD_LAYOUT:
                     try
                     {
-                        XDocument.Parse(pString);
+                        _layout = XDocument.Parse(pString);
                     }
                     catch (XmlException)
                     {
                         return Result(OposConstants.OPOS_E_ILLEGAL);
                     }
-                    _layout = pString;
                     break;
                 case OPOSPOSPrinterConstants.OPOS_DO_GET_FIELDS:
                     // Each element of the layout with an id attribute is a field, in document order.
-                    pString = _layout == null ? "" : string.Join(",", XDocument.Parse(_layout).Descendants()
+                    pString = _layout == null ? "" : string.Join(",", _layout.Descendants()
                         .Where(e => e.Attribute("id") != null).Select(e => e.Attribute("id").Value));
                     break;
                 case OPOSPOSPrinterConstants.OPOS_DO_GET_MAX_LINE:
