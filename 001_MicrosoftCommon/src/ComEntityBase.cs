@@ -73,7 +73,7 @@ namespace Microsoft.Common
         }
 
         /// <summary>
-        /// 获取表结构（空表，含自增列与主键）
+        /// 获取表结构（空表，含列、类型与自增列，不含主键、非空、唯一、只读与长度约束）
         /// </summary>
         public static DataTable GetTableStruct(string _tableName, DbConnection _conn)
         {
@@ -81,7 +81,7 @@ namespace Microsoft.Common
         }
 
         /// <summary>
-        /// 获取表结构（空表，含自增列与主键）
+        /// 获取表结构（空表，含列、类型与自增列，不含主键、非空、唯一、只读与长度约束）
         /// </summary>
         public static DataTable GetTableStruct(string _tableName, DbTransaction _trans)
         {
@@ -93,6 +93,15 @@ namespace Microsoft.Common
             string _sql = "SELECT * FROM " + _tableName + " WHERE 1=0";
             DataTable _dt = Fill("GetTableStruct()", _sql, null, _conn, _trans, true).Tables[0];
             _dt.TableName = _tableName;
+            _dt.PrimaryKey = null;
+            _dt.Constraints.Clear();
+            foreach (DataColumn _c in _dt.Columns)
+            {
+                _c.AllowDBNull = true;
+                _c.Unique = false;
+                _c.ReadOnly = false;
+                _c.MaxLength = -1;
+            }
             return _dt;
         }
 

@@ -180,9 +180,8 @@ namespace Microsoft.Common
                     obj = _o != null && _o.ToString() != "" ? double.Parse(_o.ToString()) : 0D;
                     break;
                 case "Char":
-                    // For Char the result is a one-character string holding the first character,
-                    // or "" when empty.
-                    obj = _o != null && _o.ToString() != "" ? _o.ToString().Substring(0, 1) : "";
+                    // For Char the result is the first character, or '\0' when null or empty.
+                    obj = _o != null && _o.ToString() != "" ? _o.ToString()[0] : '\0';
                     break;
                 case "String":
                     // String results are never null; a missing value becomes "".
@@ -292,7 +291,7 @@ namespace Microsoft.Common
                     }
                     else if (_numericEmptyAsZero)
                     {
-                        fi.SetValue(_object, 0);
+                        fi.SetValue(_object, 0M);
                     }
                 }
                 else if (dataType.ToLower() == "double")
@@ -479,7 +478,7 @@ namespace Microsoft.Common
                 }
                 // The intermediate value is written back, so a newly created object becomes
                 // attached to its parent.
-                SetProperty(_obj, _propName, _obj2);
+                SetProperty(_obj, _property.Name, _obj2);
 
                 #region 如果是List,定位到实例，或按Filter新建实现
                 // For a segment like "Items[Code=A]" the matching list item becomes the next

@@ -207,6 +207,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         {
             // Needs Initialize to have run. The ReleaseDevice result is not kept, and only Close's
             // result goes to LastResult.
+            _bInit = false;
             _Drawer.DeviceEnabled = false;
             _Drawer.ReleaseDevice();
             _lastRes = _Drawer.Close();

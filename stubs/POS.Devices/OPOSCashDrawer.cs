@@ -20,11 +20,16 @@ namespace POS.Devices
 
     public class OPOSCashDrawerClass : OposDevice, OPOSCashDrawer
     {
-        public bool DrawerOpened { get; private set; }
+        private bool _opened;
+
+        public bool DrawerOpened
+        {
+            get { Result(OposConstants.OPOS_SUCCESS); return _opened; }
+        }
 
         public int OpenDrawer()
         {
-            DrawerOpened = true;
+            _opened = true;
             Console.Out.WriteLine("[cash drawer opened]");
             return Result(OposConstants.OPOS_SUCCESS);
         }
@@ -34,7 +39,7 @@ namespace POS.Devices
         /// </summary>
         public int WaitForDrawerClose(int BeepTimeout, int BeepFrequency, int BeepDuration, int BeepDelay)
         {
-            DrawerOpened = false;
+            _opened = false;
             return Result(OposConstants.OPOS_SUCCESS);
         }
     }

@@ -1,7 +1,6 @@
 // Stand-in for the OPOS device controls (POS.Devices interop): no OPOS control or printer is on
 // these machines. What the printer is sent goes to standard output, as it would go on paper.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -40,7 +39,6 @@ namespace POS.Devices
     {
         private const int MAX_LINE_DOTS = 576;
         private XDocument _layout;
-        private readonly Dictionary<int, int> _settings = new Dictionary<int, int>();
 
         public string ErrorString { get { return ""; } }
         public int State { get { return IsOpen ? 2 : 1; } }
@@ -60,7 +58,10 @@ namespace POS.Devices
 
         public int PrintNormal(int Station, string Data)
         {
-            Console.Out.WriteLine(Data.TrimEnd('\r', '\n'));
+            if (Data.EndsWith("\n") || Data.EndsWith("\r"))
+                Console.Out.Write(Data);
+            else
+                Console.Out.WriteLine(Data);
             return Result(OposConstants.OPOS_SUCCESS);
         }
 
@@ -95,7 +96,7 @@ namespace POS.Devices
                 case OPOSPOSPrinterConstants.OPOS_DO_LOAD_LAYOUT:
                     try
                     {
-                        _layout = XDocument.Parse(pString);
+                        _layout = XDocument.Parse(pString ?? "");
                     }
                     catch (XmlException)
                     {
@@ -115,9 +116,6 @@ namespace POS.Devices
                     break;
                 case OPOSPOSPrinterConstants.OPOS_DO_FEED:
                     Console.Out.WriteLine();
-                    break;
-                default:
-                    _settings[Command] = pData;
                     break;
             }
             return Result(OposConstants.OPOS_SUCCESS);

@@ -25,10 +25,27 @@ namespace POS.Devices
     public class OPOSScaleClass : OposDevice, OPOSScale
     {
         private int _zero;
+        private bool _zeroValid;
+        private int _tare;
+        private decimal _unitPrice;
 
-        public bool ZeroValid { get; set; }
-        public int TareWeight { get; set; }
-        public decimal UnitPrice { get; set; }
+        public bool ZeroValid
+        {
+            get { Result(OposConstants.OPOS_SUCCESS); return _zeroValid; }
+            set { _zeroValid = value; Result(OposConstants.OPOS_SUCCESS); }
+        }
+
+        public int TareWeight
+        {
+            get { Result(OposConstants.OPOS_SUCCESS); return _tare; }
+            set { _tare = value; Result(OposConstants.OPOS_SUCCESS); }
+        }
+
+        public decimal UnitPrice
+        {
+            get { Result(OposConstants.OPOS_SUCCESS); return _unitPrice; }
+            set { _unitPrice = value; Result(OposConstants.OPOS_SUCCESS); }
+        }
 
         /// <summary>
         /// The weight now on the pan, in grams; 0 is an empty pan.
@@ -45,7 +62,7 @@ namespace POS.Devices
 
         private int NetWeight
         {
-            get { return PanWeight - TareWeight - _zero; }
+            get { return PanWeight - _tare - _zero; }
         }
 
         public int ScaleLiveWeight
@@ -81,7 +98,7 @@ namespace POS.Devices
         public int DirectIO(int Command, ref int pData, ref string pString)
         {
             if (Command == 800)
-                pString = string.Format("{0}|0|{1}|{2}", PanWeight == 0 ? 0 : 1, TareWeight, NetWeight);
+                pString = string.Format("{0}|0|{1}|{2}", PanWeight == 0 ? 0 : 1, _tare, NetWeight);
             return Result(OposConstants.OPOS_SUCCESS);
         }
     }

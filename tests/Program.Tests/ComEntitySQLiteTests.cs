@@ -23,6 +23,11 @@ namespace Program.Tests
             return Insert(_row, _asFieldsList, _conn, null, _appendCommand);
         }
 
+        public static SQLData InsertRows(DataTable _dt, DbConnection _conn)
+        {
+            return InsertBatch(_dt, null, _conn, null, null, false);
+        }
+
         public static TreeRowData InsertNode(DataRow _row, string _refreshWhere, DbTransaction _trans)
         {
             return InsertTreeRow<Node>(_row, null, "Id", "Title", "ParentId", "Sort", "Tip", "node", null, null, null, null, null, _refreshWhere, _trans, IDENTITY);
@@ -191,6 +196,26 @@ namespace Program.Tests
             Assert.Contains("UpdateBatch()", ex.Message);
             Assert.Contains("Update Item SET Item.[Name]=tb.[Name] FROM (SELECT [Name] FROM @Item) tb WHERE Item.Id=tb.Id;select * from @Item", ex.Message);
             Assert.Equal(ConnectionState.Closed, _conn.State);
+
+            // The table's NOT NULL column and key are not required of the caller's rows.
+            ComEntitySQLite.Execute("CREATE TABLE Product(Id INTEGER PRIMARY KEY AUTOINCREMENT, Code TEXT NOT NULL, Title TEXT, Price REAL)", _conn);
+            DataTable update = new DataTable("Product");
+            update.Columns.Add("Id", typeof(long));
+            update.Columns.Add("Title");
+            update.Columns.Add("Price", typeof(double));
+            update.Rows.Add(1L, "Pear", 2.5);
+            ex = Assert.Throws<Exception>(() => ComEntitySQLite.UpdateBatch(update, "db.Id=tb.Id", _conn, false));
+            Assert.StartsWith("UpdateBatch() failed", ex.Message);
+            Assert.Contains("Update Product SET Product.[Title]=tb.[Title],Product.[Price]=tb.[Price] FROM (SELECT [Id],[Title],[Price] FROM @Product) tb WHERE Product.Id=tb.Id", ex.Message);
+
+            DataTable insert = new DataTable("Product");
+            insert.Columns.Add("Code");
+            insert.Columns.Add("Title");
+            insert.Columns.Add("Price", typeof(double));
+            insert.Rows.Add("P1", "Pear", 2.5);
+            ex = Assert.Throws<Exception>(() => SQLiteEntity.InsertRows(insert, _conn));
+            Assert.StartsWith("Insert() failed", ex.Message);
+            Assert.Contains("INSERT INTO Product ([Code],[Title],[Price]) SELECT [Code],[Title],[Price] FROM @Product", ex.Message);
         }
 
         [Fact]

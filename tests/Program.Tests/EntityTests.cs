@@ -21,6 +21,7 @@ namespace Program.Tests
     public class Order
     {
         public string Memo;
+        public decimal Discount;
         public int Id { get; set; }
         public string Name { get; set; }
         public decimal Amount { get; set; }
@@ -73,6 +74,9 @@ namespace Program.Tests
             Assert.Equal("Ann", Entity.GetProperty<string>(o, "Customer.Name"));
             Assert.Equal(7, Entity.GetValue<int>(o, "Id"));
             Assert.Equal(1.5M, Entity.GetValue<decimal>(o, "Amount"));
+            Assert.Equal('A', Entity.GetValue<char>(o, "Name"));
+            Assert.Equal('\0', Entity.GetValue<char>(o, "Status"));
+            Assert.Equal('5', Entity.GetComplexValue<char>(o, "Options[Code=E].Value"));
             DataTable dt = new DataTable();
             dt.Columns.Add("Code");
             DataRow row = dt.NewRow();
@@ -130,6 +134,9 @@ namespace Program.Tests
             Assert.Equal("Bob", o.Customer.Name);
             Entity.SetProperty(o, "Memo", null);
             Assert.Equal("", o.Memo);
+            o.Discount = 2.5M;
+            Entity.SetProperty(o, "Discount", "");
+            Assert.Equal(0M, o.Discount);
             Entity.SetProperty(o, "Name", null);
             Assert.Null(o.Name);
             Entity.SetProperty(o, "Customer", "not a customer");
@@ -156,6 +163,9 @@ namespace Program.Tests
             object customer = Entity.GetPropertyParent(empty, "Customer.Name");
             Assert.NotNull(customer);
             Assert.Same(empty.Customer, customer);
+            object line = Entity.GetPropertyParent(empty, "Lines[Sku=A].OrderId");
+            Assert.Equal("A", Assert.IsType<Line>(line).Sku);
+            Assert.Same(line, Assert.Single(empty.Lines));
             Order other = new Order();
             object created2 = Entity.GetPropertyObject(other, "Customer");
             Assert.NotNull(created2);

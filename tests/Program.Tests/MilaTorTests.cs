@@ -68,6 +68,8 @@ namespace Program.Tests
             Environment.SetEnvironmentVariable("SCALE_WEIGHT", null);
             Assert.Equal(-9999, scale.ReadWeight());
             Assert.Equal(112, scale.LastResult);
+            scale.SetPrice(18.9);
+            Assert.Equal("Set Price: 0", scale.SysInfo);
             scale.Dispose();
             Assert.False(scale.IsInit);
             Assert.Equal("Close Scale:0", scale.SysInfo);
@@ -95,7 +97,7 @@ namespace Program.Tests
 
             string output = Capture(() =>
             {
-                printer.PrintNormal("Hello\n");
+                printer.PrintNormal("Hello\n\n");
                 Assert.Equal(0, printer.PrintText("Total 5.00", 35));
                 byte[] text = Encoding.Default.GetBytes("Buffered\0");
                 fixed (byte* p = text)
@@ -107,7 +109,7 @@ namespace Program.Tests
                 Assert.Equal(0, printer.PrePrintText("Thanks", 45));
                 Assert.Equal(0, printer.BeginPrint());
             });
-            Assert.Equal("Hello\n" + ESC + "|35fTTotal 5.00\n" + ESC + "|42fTBuffered\r" + ESC + "|45fTThanks\n\n", output);
+            Assert.Equal("Hello\n\n" + ESC + "|35fTTotal 5.00\r" + ESC + "|42fTBuffered\r" + ESC + "|45fTThanks\n\n", output);
             Assert.EndsWith("Print text:" + ESC + "|42fTBuffered\r" + ESC + "|45fTThanks", Log(LogManager.LogFile.Printer));
 
             output = Capture(() =>
@@ -153,6 +155,8 @@ namespace Program.Tests
             }
             Assert.EndsWith("Elements:1,5,7,73,27,31,99\n", printer.SysInfo);
             printer.LoadLabelLayout("<Label><Broken></Label>");
+            printer.LoadLabelLayout((string)null);
+            Assert.Equal(106, printer.LastResult);
             string output = Capture(() => printer.PrintLabel(product));
             Assert.Equal("^[1; 1.500\n^[5; 9.80/kg\n^[7; 14.7\n^[73; " + ESC + "|45fTApples\n^[27; 2026-12-13\n^[31;"
                 + ESC + "|*34Rs104h000w000a-2t-13d2000000012345e\n", output);
@@ -178,6 +182,7 @@ namespace Program.Tests
             Assert.EndsWith("Drawer is open", Log(LogManager.LogFile.Scale));
             drawer.Dispose();
             Assert.Equal(0, drawer.LastResult);
+            Assert.False(drawer.IsInit);
 
             drawer.Initialize();
             Assert.Equal("[cash drawer opened]\n", Capture(() => drawer.OpenDrawer(1000, 800, 100, 500)));
