@@ -93,12 +93,10 @@ namespace Microsoft.Common
             string _sql = "SELECT * FROM " + _tableName + " WHERE 1=0";
             DataTable _dt = Fill("GetTableStruct()", _sql, null, _conn, _trans, true).Tables[0];
             _dt.TableName = _tableName;
-            _dt.PrimaryKey = null;
             _dt.Constraints.Clear();
             foreach (DataColumn _c in _dt.Columns)
             {
                 _c.AllowDBNull = true;
-                _c.Unique = false;
                 _c.ReadOnly = false;
                 _c.MaxLength = -1;
             }
