@@ -58,7 +58,9 @@ namespace POS.Devices
 
         public int PrintNormal(int Station, string Data)
         {
-            if (Data.EndsWith("\n") || Data.EndsWith("\r"))
+            // A carriage return prints the line and feeds on paper; one just before a line feed adds nothing.
+            Data = Data.Replace("\r\n", "\n").Replace('\r', '\n');
+            if (Data.EndsWith("\n"))
                 Console.Out.Write(Data);
             else
                 Console.Out.WriteLine(Data);

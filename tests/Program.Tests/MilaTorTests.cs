@@ -109,7 +109,7 @@ namespace Program.Tests
                 Assert.Equal(0, printer.PrePrintText("Thanks", 45));
                 Assert.Equal(0, printer.BeginPrint());
             });
-            Assert.Equal("Hello\n\n" + ESC + "|35fTTotal 5.00\r" + ESC + "|42fTBuffered\r" + ESC + "|45fTThanks\n\n", output);
+            Assert.Equal("Hello\n\n" + ESC + "|35fTTotal 5.00\n" + ESC + "|42fTBuffered\n" + ESC + "|45fTThanks\n\n", output);
             Assert.EndsWith("Print text:" + ESC + "|42fTBuffered\r" + ESC + "|45fTThanks", Log(LogManager.LogFile.Printer));
 
             output = Capture(() =>
