@@ -325,8 +325,8 @@ namespace Microsoft.Common
         {
             if (string.IsNullOrEmpty(_where)) throw new Exception("where must be provide!");
             // Each entry in the field list is "column" or "column alias". The first word is the
-            // target column and the last word is the name looked up in the table structure. For
-            // example, "Name N" writes [Name] and looks up column N.
+            // target column and the last word is its name in the inner select, which SET and the
+            // where condition read as tb.[alias]. For example, "Name N" writes [Name] from tb.[N].
             string asList = ConvertTableToAsList(_dtSrc, _asFieldList);
             string[] fields = asList.Split(',');
             DataTable tableStruct;
@@ -369,8 +369,8 @@ namespace Microsoft.Common
                 string[] parts = field.Split(' ');
                 string fieldName = parts[0].Trim();
                 string asName = parts[parts.Length - 1];
-                DataColumn column = tableStruct.Columns[asName];
-                selectList.Append(",[" + fieldName + "]");
+                DataColumn column = tableStruct.Columns[fieldName];
+                selectList.Append(",[" + fieldName + "]" + (asName == fieldName ? "" : " [" + asName + "]"));
                 // Auto-increment columns are left out of SET, because the database does not allow
                 // an identity column to be updated.
                 if (!column.AutoIncrement)
@@ -779,7 +779,7 @@ namespace Microsoft.Common
                 string[] parts = field.Split(' ');
                 string fieldName = parts[0].Trim();
                 string asName = parts[parts.Length - 1];
-                DataColumn column = tableStruct.Columns[asName];
+                DataColumn column = tableStruct.Columns[fieldName];
                 // Identity columns are not listed, so the database generates them. The same list
                 // is used for both the INSERT columns and the SELECT from the parameter, which
                 // keeps the two aligned by position.

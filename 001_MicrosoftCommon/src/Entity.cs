@@ -306,7 +306,7 @@ namespace Microsoft.Common
                     }
                 }
                 else if (dataType.ToLower() == "boolean")
-                    fi.SetValue(_object, (bool)_value);
+                    fi.SetValue(_object, _value != null && _value.ToString() != "" && Convert.ToBoolean(_value));
                 else
                 {
                     // For other types, a failed assignment such as a type mismatch is swallowed
@@ -375,7 +375,7 @@ namespace Microsoft.Common
                     }
                 }
                 else if (pi.PropertyType.Name.ToLower() == "boolean")
-                    pi.SetValue(_object, (bool)_value, null);
+                    pi.SetValue(_object, _value != null && _value.ToString() != "" && Convert.ToBoolean(_value), null);
                 else
                 {
                     try
@@ -629,7 +629,9 @@ namespace Microsoft.Common
                     string[] _asSortRule = _sortRule.Split(' ');
                     string _col = _asSortRule[0]; ;
 
-                    _drData[_col] = GetProperty(_list[m], _col).ToString();
+                    // A null member is stored as DBNull, which sorts before every value.
+                    object _val = GetProperty(_list[m], _col);
+                    _drData[_col] = _val == null ? DBNull.Value : (object)_val.ToString();
                 }
 
                 _dt.Rows.Add(_drData);
@@ -2591,10 +2593,11 @@ namespace Microsoft.Common
                     if (_objNew != null) _valNew = _objNew.ToString();
 
                     // Decimal and Double are compared numerically, so "1.0" and "1.00" count as
-                    // equal. A null value becomes "" here.
+                    // equal. A null value becomes "" here. A Double is parsed as a double, as its
+                    // text may use exponent form, such as "1E-05".
                     if (_valName == "Decimal" || _valName == "Double")
                     {
-                        if (decimal.Parse(_valInit) != decimal.Parse(_valNew)) return true;
+                        if (_valName == "Double" ? double.Parse(_valInit) != double.Parse(_valNew) : decimal.Parse(_valInit) != decimal.Parse(_valNew)) return true;
                     }
                     else if (!_valInit.Equals(_valNew))
                     {

@@ -135,7 +135,8 @@ namespace Ixnenor.NORMELOR.MilaTor
             {
                 if (_logEnable)
                     _logManager.WriteLog(LogManager.LogFile.Scale, _sysInfo);
-                return _Drawer.ResultCode;
+                _Drawer.Close();
+                return _lastRes;
             }
             _Drawer.DeviceEnabled = true;
             _sysInfo = _sysInfo + "Enable CashDrawer:" + _Drawer.ResultCode.ToString() + "\n";
@@ -144,6 +145,14 @@ namespace Ixnenor.NORMELOR.MilaTor
             if (_Drawer.ResultCode == OposConstants.OPOS_SUCCESS)
             {
                 _bInit = true;
+            }
+            else
+            {
+                // A drawer that cannot be enabled is released and closed for other users.
+                _lastRes = _Drawer.ResultCode;
+                _Drawer.ReleaseDevice();
+                _Drawer.Close();
+                return _lastRes;
             }
             return _Drawer.ResultCode;
             

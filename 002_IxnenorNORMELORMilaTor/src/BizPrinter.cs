@@ -86,6 +86,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         {
             if (_logEnable)
                 _logManager.WriteLog(LogManager.LogFile.Printer, _sysInfo);
+            _printer.Close();
             return ;
         }
 
@@ -390,7 +391,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         _logManager.WriteLog(LogManager.LogFile.Printer, _sysInfo);
       }
 
-      _lastRes = _printer.PageModePrint(Convert.ToInt32(OPOSPOSPrinterConstants.OPOS_PM_STANDARD));
+      _lastRes = _printer.PageModePrint(Convert.ToInt32(OPOSPOSPrinterConstants.OPOS_PM_LABEL));
       _sysInfo = "PageModePrint : " + _printer.ResultCode + "\n";
       if (_printer.ResultCode != (int)OPOSPOSPrinterConstants.OPOS_SUCCESS)
       {

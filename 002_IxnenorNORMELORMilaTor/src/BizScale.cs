@@ -146,6 +146,8 @@ namespace Ixnenor.NORMELOR.MilaTor
 				topKey = Registry.LocalMachine.CreateSubKey(TARE_REG_KEY);
 				tareKey = Registry.LocalMachine.OpenSubKey(TARE_REG_KEY, true);
 				tareKey.SetValue(TARE_REG_KEY_NAME, value.ToString(), RegistryValueKind.String);
+				tareKey.Close();
+				topKey.Close();
 				Registry.LocalMachine.Close();
 			}
 			get
@@ -160,6 +162,8 @@ namespace Ixnenor.NORMELOR.MilaTor
 					topKey = Registry.LocalMachine.CreateSubKey(TARE_REG_KEY);
 					tareKey = Registry.LocalMachine.OpenSubKey(TARE_REG_KEY);
 					retVal = Convert.ToDouble(tareKey.GetValue(TARE_REG_KEY_NAME, "0").ToString());
+					tareKey.Close();
+					topKey.Close();
 				}
 				catch(Exception ex)
 				{
@@ -179,6 +183,8 @@ namespace Ixnenor.NORMELOR.MilaTor
 				topKey = Registry.LocalMachine.CreateSubKey(ZERO_REG_KEY);
 				zeroKey = Registry.LocalMachine.OpenSubKey(ZERO_REG_KEY, true);
 				zeroKey.SetValue(ZERO_REG_KEY_NAME, value.ToString(), RegistryValueKind.String);
+				zeroKey.Close();
+				topKey.Close();
 				Registry.LocalMachine.Close();
 			}
 			get
@@ -191,6 +197,8 @@ namespace Ixnenor.NORMELOR.MilaTor
 					topKey = Registry.LocalMachine.CreateSubKey(ZERO_REG_KEY);
 					zeroKey = Registry.LocalMachine.OpenSubKey(ZERO_REG_KEY);
 					retVal = Convert.ToDouble(zeroKey.GetValue(ZERO_REG_KEY_NAME, "0").ToString());
+					zeroKey.Close();
+					topKey.Close();
 				}
 				catch(Exception ex)
 				{
@@ -233,8 +241,9 @@ namespace Ixnenor.NORMELOR.MilaTor
         /// </summary>
 		public void Initilize()
 		{
-				// If Open fails, this returns early and IsInit stays false. _sysInfo gathers one
-				// line per step after the initial "New Scale:".
+				// If Open or Claim fails, this returns early and IsInit stays false; a failed claim
+				// first closes the opened scale. _sysInfo gathers one line per step after the
+				// initial "New Scale:".
 				_scale = new POS.Devices.OPOSScaleClass();
 				_lastRes = _scale.Open(DEVICE_NAME);
 				_sysInfo = _sysInfo + "Open Scale:" + _scale.ResultCode.ToString() + "\n";
@@ -252,6 +261,8 @@ namespace Ixnenor.NORMELOR.MilaTor
 				{
 					if(_logEnable) 
 						_logManager.WriteLog(LogManager.LogFile.Scale, _sysInfo);
+					_scale.Close();
+					return;
 				}
 				
 				// OPOS requires the device to be enabled before weighing or DirectIO.

@@ -2,6 +2,7 @@
 // these machines. What the printer is sent goes to standard output, as it would go on paper.
 using System;
 using System.Linq;
+using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -39,6 +40,7 @@ namespace POS.Devices
     {
         private const int MAX_LINE_DOTS = 576;
         private XDocument _layout;
+        private StringBuilder _label;
 
         public string ErrorString { get { return ""; } }
         public int State { get { return IsOpen ? 2 : 1; } }
@@ -51,8 +53,27 @@ namespace POS.Devices
             return Result(OposConstants.OPOS_SUCCESS);
         }
 
+        /// <summary>
+        /// In label mode what is sent is assembled into one label, which PM_PRINT prints. Outside
+        /// label mode there is no label, and PM_PRINT is refused.
+        /// </summary>
         public int PageModePrint(int Control)
         {
+            switch ((OPOSPOSPrinterConstants)Control)
+            {
+                case OPOSPOSPrinterConstants.OPOS_PM_LABEL:
+                    _label = new StringBuilder();
+                    break;
+                case OPOSPOSPrinterConstants.OPOS_PM_PRINT:
+                    if (_label == null)
+                        return Result(OposConstants.OPOS_E_ILLEGAL);
+                    Console.Out.Write(_label.ToString());
+                    _label = null;
+                    break;
+                default:
+                    _label = null;
+                    break;
+            }
             return Result(OposConstants.OPOS_SUCCESS);
         }
 
@@ -60,10 +81,12 @@ namespace POS.Devices
         {
             // A carriage return prints the line and feeds on paper; one just before a line feed adds nothing.
             Data = Data.Replace("\r\n", "\n").Replace('\r', '\n');
-            if (Data.EndsWith("\n"))
-                Console.Out.Write(Data);
+            if (!Data.EndsWith("\n"))
+                Data += "\n";
+            if (_label != null)
+                _label.Append(Data);
             else
-                Console.Out.WriteLine(Data);
+                Console.Out.Write(Data);
             return Result(OposConstants.OPOS_SUCCESS);
         }
 

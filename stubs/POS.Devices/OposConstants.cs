@@ -1,5 +1,7 @@
 // Stand-in for the OPOS device controls (POS.Devices interop): no OPOS control or device is on
 // these machines. Written from what BizScale, BizPrinter and BizCashDrawer call.
+using System.Collections.Generic;
+
 namespace POS.Devices
 {
     /// <summary>
@@ -8,6 +10,7 @@ namespace POS.Devices
     public static class OposConstants
     {
         public const int OPOS_SUCCESS = 0;
+        public const int OPOS_E_CLAIMED = 102;
         public const int OPOS_E_ILLEGAL = 106;
         public const int OPOS_E_TIMEOUT = 112;
     }
@@ -43,9 +46,12 @@ namespace POS.Devices
 
     /// <summary>
     /// The life cycle that every OPOS control shares: each call leaves its code in ResultCode.
+    /// A device is claimed by one control at a time.
     /// </summary>
     public abstract class OposDevice
     {
+        private static readonly HashSet<string> ClaimedDevices = new HashSet<string>();
+        private string _deviceName;
         private bool _claimed;
         private bool _enabled;
 
@@ -62,24 +68,30 @@ namespace POS.Devices
         public int Open(string DeviceName)
         {
             IsOpen = true;
+            _deviceName = DeviceName;
             return Result(OposConstants.OPOS_SUCCESS);
         }
 
         public int ClaimDevice(int Timeout)
         {
+            if (!_claimed && !ClaimedDevices.Add(_deviceName))
+                return Result(OposConstants.OPOS_E_CLAIMED);
             _claimed = true;
             return Result(OposConstants.OPOS_SUCCESS);
         }
 
         public int ReleaseDevice()
         {
+            if (_claimed)
+                ClaimedDevices.Remove(_deviceName);
             _claimed = false;
             return Result(OposConstants.OPOS_SUCCESS);
         }
 
         public int Close()
         {
-            _enabled = _claimed = IsOpen = false;
+            ReleaseDevice();
+            _enabled = IsOpen = false;
             return Result(OposConstants.OPOS_SUCCESS);
         }
 

@@ -196,6 +196,8 @@ namespace Program.Tests
             Assert.Contains("UpdateBatch()", ex.Message);
             Assert.Contains("Update Item SET Item.[Name]=tb.[Name] FROM (SELECT [Name] FROM @Item) tb WHERE Item.Id=tb.Id;select * from @Item", ex.Message);
             Assert.Equal(ConnectionState.Closed, _conn.State);
+            ex = Assert.Throws<Exception>(() => ComEntitySQLite.UpdateBatch(dt, "Id,Name N", "db.Id=tb.Id", _conn, false));
+            Assert.Contains("Update Item SET Item.[Name]=tb.[N] FROM (SELECT [Id],[Name] [N] FROM @Item) tb WHERE Item.Id=tb.Id", ex.Message);
 
             // The table's NOT NULL column and key are not required of the caller's rows.
             ComEntitySQLite.Execute("CREATE TABLE Product(Id INTEGER PRIMARY KEY AUTOINCREMENT, Code TEXT NOT NULL, Title TEXT, Price REAL)", _conn);

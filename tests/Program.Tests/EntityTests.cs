@@ -26,6 +26,7 @@ namespace Program.Tests
         public string Name { get; set; }
         public decimal Amount { get; set; }
         public string Status { get; set; }
+        public bool Paid { get; set; }
         [NotCompare] public string Note { get; set; }
         public Customer Customer { get; set; }
         public List<Option> Options { get; set; }
@@ -141,6 +142,10 @@ namespace Program.Tests
             Assert.Null(o.Name);
             Entity.SetProperty(o, "Customer", "not a customer");
             Assert.Equal("Bob", o.Customer.Name);
+            Entity.SetProperty(o, "Paid", "True");
+            Assert.True(o.Paid);
+            Entity.SetProperty(o, "Paid", null);
+            Assert.False(o.Paid);
 
             List<Order> list = new List<Order> { NewOrder(1), NewOrder(2), NewOrder(3) };
             Entity.SetListItemValue(list, "Status", "paid", "Id", "1,3");
@@ -198,6 +203,8 @@ namespace Program.Tests
             List<Order> numbers = new List<Order> { NewOrder(9), NewOrder(10) };
             Assert.Equal(new[] { 10, 9 }, Entity.Sort(numbers, "Id").Select(x => x.Id));
             Assert.Equal(new[] { 9, 10 }, Entity.Sort(numbers, "Id", typeof(int), true).Select(x => x.Id));
+            list.Add(NewOrder(4, null));
+            Assert.Equal(new[] { 4, 2, 1, 3 }, Entity.Sort(list, "Name").Select(x => x.Id));
         }
 
         [Fact]

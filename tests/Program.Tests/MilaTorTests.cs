@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using Ixnenor.NORMELOR.MilaTor;
+using POS.Devices;
 using Xunit;
 
 namespace Program.Tests
@@ -73,6 +74,15 @@ namespace Program.Tests
             scale.Dispose();
             Assert.False(scale.IsInit);
             Assert.Equal("Close Scale:0", scale.SysInfo);
+
+            // Another application holds the scale.
+            OPOSScale other = new OPOSScaleClass();
+            other.Open("IxnenorScale1");
+            other.ClaimDevice(0);
+            scale.Initilize();
+            Assert.False(scale.IsInit);
+            Assert.Equal(102, scale.LastResult);
+            other.Close();
         }
 
         [Fact]
@@ -158,6 +168,7 @@ namespace Program.Tests
             printer.LoadLabelLayout((string)null);
             Assert.Equal(106, printer.LastResult);
             string output = Capture(() => printer.PrintLabel(product));
+            Assert.Equal(0, printer.LastResult);
             Assert.Equal("^[1; 1.500\n^[5; 9.80/kg\n^[7; 14.7\n^[73; " + ESC + "|45fTApples\n^[27; 2026-12-13\n^[31;"
                 + ESC + "|*34Rs104h000w000a-2t-13d2000000012345e\n", output);
             Assert.EndsWith("Print Label End.", Log(LogManager.LogFile.Printer));
