@@ -778,7 +778,6 @@ namespace Microsoft.Common
                 string field = fields[i].Trim();
                 string[] parts = field.Split(' ');
                 string fieldName = parts[0].Trim();
-                string asName = parts[parts.Length - 1];
                 DataColumn column = tableStruct.Columns[fieldName];
                 // Identity columns are not listed, so the database generates them. The same list
                 // is used for both the INSERT columns and the SELECT from the parameter, which
