@@ -261,40 +261,39 @@ namespace Microsoft.Common
         #endregion
         #region InsertBatch overloads--------------------------------------------------------
         /// <summary>
-        /// Batch-insert overloads. The SqlConnection and SqlTransaction arguments are cast to the
-        /// base types used by the shared implementation.
+        /// Batch-insert overloads for a SqlConnection or a SqlTransaction.
         /// </summary>
         public static SQLData InsertBatch(DataTable _dt, SqlConnection _conn, bool _isGetResult)
         {
-            return InsertBatch(_dt, null, (DbConnection)_conn, null, null, _isGetResult);
+            return InsertBatch(_dt, null, _conn, null, null, _isGetResult);
         }
         public static SQLData InsertBatchWithIdentity(DataTable _dt, SqlConnection _conn, bool _isGetResult)
         {
-            return InsertBatch(_dt, null, (DbConnection)_conn, null, "SELECT @@IDENTITY", _isGetResult);
+            return InsertBatch(_dt, null, _conn, null, "SELECT @@IDENTITY", _isGetResult);
         }
         public static SQLData InsertBatch(DataTable _dt, string _asFieldsList, SqlConnection _conn, bool _isGetResult)
         {
-            return InsertBatch(_dt, _asFieldsList, (DbConnection)_conn, null, null, _isGetResult);
+            return InsertBatch(_dt, _asFieldsList, _conn, null, null, _isGetResult);
         }
         public static SQLData InsertBatchWithIdentity(DataTable _dt, string _asFieldsList, SqlConnection _conn, bool _isGetResult)
         {
-            return InsertBatch(_dt, _asFieldsList, (DbConnection)_conn, null, "SELECT @@IDENTITY", _isGetResult);
+            return InsertBatch(_dt, _asFieldsList, _conn, null, "SELECT @@IDENTITY", _isGetResult);
         }
         public static SQLData InsertBatch(DataTable _dt, SqlTransaction _trans, bool _isGetResult)
         {
-            return InsertBatch(_dt, null, null, (DbTransaction)_trans, null, _isGetResult);
+            return InsertBatch(_dt, null, null, _trans, null, _isGetResult);
         }
         public static SQLData InsertBatchWithIdentity(DataTable _dt, SqlTransaction _trans, bool _isGetResult)
         {
-            return InsertBatch(_dt, null, null, (DbTransaction)_trans, "SELECT @@IDENTITY", _isGetResult);
+            return InsertBatch(_dt, null, null, _trans, "SELECT @@IDENTITY", _isGetResult);
         }
         public static SQLData InsertBatch(DataTable _dt, string _asFieldsList, SqlTransaction _trans, bool _isGetResult)
         {
-            return InsertBatch(_dt, _asFieldsList, null, (DbTransaction)_trans, null, _isGetResult);
+            return InsertBatch(_dt, _asFieldsList, null, _trans, null, _isGetResult);
         }
         public static SQLData InsertBatchWithIdentity(DataTable _dt, string _asFieldsList, SqlTransaction _trans, bool _isGetResult)
         {
-            return InsertBatch(_dt, _asFieldsList, null, (DbTransaction)_trans, "SELECT @@IDENTITY", _isGetResult);
+            return InsertBatch(_dt, _asFieldsList, null, _trans, "SELECT @@IDENTITY", _isGetResult);
         }
         #endregion
         #region UpdateBatch overloads--------------------------------------------------------
@@ -451,19 +450,19 @@ namespace Microsoft.Common
         #region GetSequence overloads--------------------------------------------------------
         public static long GetSequence(string _tbName, SqlConnection _conn)
         {
-            return GetSequence(_tbName, 1, _conn, (SqlTransaction)null);
+            return GetSequence(_tbName, 1, _conn, null);
         }
         public static long GetSequence(string _tbName, SqlTransaction _trans)
         {
-            return GetSequence(_tbName, 1, (SqlConnection)null, _trans);
+            return GetSequence(_tbName, 1, null, _trans);
         }
         public static long GetSequence(string _tbName, int _count, SqlConnection _conn)
         {
-            return GetSequence(_tbName, _count, _conn, (SqlTransaction)null);
+            return GetSequence(_tbName, _count, _conn, null);
         }
         public static long GetSequence(string _tbName, int _count, SqlTransaction _trans)
         {
-            return GetSequence(_tbName, _count, (SqlConnection)null, _trans);
+            return GetSequence(_tbName, _count, null, _trans);
         }
         #endregion
         #region 数据库连接管理--------------------------------------------------------
@@ -482,17 +481,17 @@ namespace Microsoft.Common
                 {
                     conn.Open();
                     string sql = "SELECT count(*) FROM dbo.sysobjects WHERE id = object_id(N'[dbo].[customer_stopConnections]') and OBJECTPROPERTY(id, N'IsProcedure') = 1";
-                    object count = ComEntityBase.Select(sql, (DbConnection)conn, true).Value;
+                    object count = ComEntityBase.Select(sql, conn, true).Value;
                     // The helper procedure is created only when it does not exist yet. A null,
                     // DBNull or zero count all mean it is missing.
                     if (count == DBNull.Value || count == null || int.Parse(count.ToString()) <= 0)
                     {
-                        Execute(m_killConnSQL, (DbConnection)conn);
+                        Execute(m_killConnSQL, conn);
                     }
                     // Quotes in the database name are doubled so the name stays inside the N'...'
                     // literal.
                     sql = string.Format("exec customer_stopConnections N'{0}'", (_databaseName ?? "").Replace("'", "''"));
-                    Execute(sql, (DbConnection)conn);
+                    Execute(sql, conn);
                 }
                 catch (Exception ex)
                 {
@@ -524,7 +523,7 @@ namespace Microsoft.Common
                     string sql = string.Format(m_connectionedProcessSQL, (_databaseName ?? "").Replace("'", "''"));
                     // The count query always returns one row, so Value is parsed directly as an
                     // int.
-                    count = int.Parse(ComEntityBase.Select(sql, (DbConnection)conn, true).Value.ToString());
+                    count = int.Parse(ComEntityBase.Select(sql, conn, true).Value.ToString());
                 }
                 catch (Exception ex)
                 {
@@ -551,7 +550,7 @@ namespace Microsoft.Common
             // The table name is matched in any schema. Quotes are doubled so the name stays inside
             // the literal.
             string sql = string.Format("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = N'{0}'", (_tableName ?? "").Replace("'", "''"));
-            object value = Select(sql, (DbConnection)_conn).Value;
+            object value = Select(sql, _conn).Value;
             // An empty or null first value means no row was found.
             if (value == null || value.ToString() == "") return false; else return true;
         }
@@ -565,22 +564,22 @@ namespace Microsoft.Common
             try
             {
                 string tablesSql = "select [TABLE_SCHEMA]+'.' + [TABLE_Name] as tableName,[TABLE_SCHEMA] as [schema], [TABLE_Name] as tableShortName from information_schema.tables order by TABLE_SCHEMA, TABLE_NAME";
-                DataTable tables = ComEntitySQLite.Select(tablesSql, (DbTransaction)_trans).Table;
+                DataTable tables = ComEntitySQLite.Select(tablesSql, _trans).Table;
                 string columnsSql = "select a.name, b.name as type, a.length, a.prec, a.scale from syscolumns a\r\nleft join systypes b on a.xusertype=b.xusertype \r\nwhere id=object_id('{0}')";
                 string createTypeSql = "CREATE TYPE {2} AS TABLE({3})";
                 string typesSql = "SELECT b.name as schemaName,a.name FROM sys.table_types a left join sys.schemas b on a.schema_id=b.schema_id";
-                DataTable types = Select(typesSql, (DbTransaction)_trans).Table;
+                DataTable types = Select(typesSql, _trans).Table;
                 foreach (DataRow typeRow in types.Rows)
                 {
                     // Each type is dropped by its schema-qualified name, because type names can
                     // repeat across schemas.
                     string dropSql = string.Format("DROP TYPE {0}.{1}", typeRow["schemaName"].ToString(), typeRow["name"].ToString());
-                    Execute(dropSql, (DbTransaction)_trans);
+                    Execute(dropSql, _trans);
                 }
                 foreach (DataRow tableRow in tables.Rows)
                 {
                     string sql = string.Format(columnsSql, tableRow["tableName"].ToString());
-                    DataTable columns = Select(sql, (DbTransaction)_trans).Table;
+                    DataTable columns = Select(sql, _trans).Table;
                     StringBuilder columnList = new StringBuilder();
                     foreach (DataRow columnRow in columns.Rows)
                     {
@@ -619,7 +618,7 @@ namespace Microsoft.Common
                     // The type is named with the schema-qualified table name. This is the TypeName
                     // that InsertBatch and UpdateBatch pass for the table-valued parameter.
                     sql = string.Format(createTypeSql, tableShortName, schema, tableName, columnStr);
-                    Execute(sql, (DbTransaction)_trans);
+                    Execute(sql, _trans);
                 }
             }
             catch (Exception ex)
@@ -638,7 +637,7 @@ namespace Microsoft.Common
                 wasOpen = false;
             }
             string sql = "select [TABLE_SCHEMA] as [Schema], [TABLE_SCHEMA]+'.' + [TABLE_Name] as TableName\r\nfrom information_schema.tables order by TABLE_SCHEMA, TABLE_NAME";
-            DataTable tables = ComEntitySQLite.Select(sql, (DbConnection)_conn).Table;
+            DataTable tables = ComEntitySQLite.Select(sql, _conn).Table;
             if (!wasOpen)
             {
                 _conn.Close();
