@@ -470,15 +470,15 @@ namespace Microsoft.Common
 
                 if (_property == null) return null;
 
-                object _obj2 = GetProperty(_obj, _property.Name);
-                if (_obj2 == null)
+                object _child = GetProperty(_obj, _property.Name);
+                if (_child == null)
                 {
-                    if (_isCreateWhenNull) _obj2 = Assemble.CreateInstance(_property.PropertyType);
+                    if (_isCreateWhenNull) _child = Assemble.CreateInstance(_property.PropertyType);
                     else return null;
                 }
                 // The intermediate value is written back, so a newly created object becomes
                 // attached to its parent.
-                SetProperty(_obj, _property.Name, _obj2);
+                SetProperty(_obj, _property.Name, _child);
 
                 #region 如果是List,定位到实例，或按Filter新建实现
                 // For a segment like "Items[Code=A]" the matching list item becomes the next
@@ -486,16 +486,16 @@ namespace Microsoft.Common
                 if (_propName.IndexOf("[") > 0)
                 {
                     SummaryExpressionInfo _sei = GetSummaryExpressionInfo(_propName);
-                    List<object> _list = ConvertObjectToList<object>(_obj2);
-                    object _obj3 = GetChildObject<object>(_list, _sei.FieldName, _sei.FieldValue);
-                    if (_obj3 == null)
+                    List<object> _list = ConvertObjectToList<object>(_child);
+                    object _item = GetChildObject<object>(_list, _sei.FieldName, _sei.FieldValue);
+                    if (_item == null)
                     {
                         if (_isCreateWhenNull)
                         {
-                            Type _itemType = _obj2.GetType().GetGenericArguments()[0];
-                            _obj3 = Assemble.CreateInstance(_itemType);
-                            SetProperty(_obj3, _sei.FieldName, _sei.FieldValue);
-                            Assemble.Call(_obj2, "Add", _obj3);
+                            Type _itemType = _child.GetType().GetGenericArguments()[0];
+                            _item = Assemble.CreateInstance(_itemType);
+                            SetProperty(_item, _sei.FieldName, _sei.FieldValue);
+                            Assemble.Call(_child, "Add", _item);
                         }
                         else
                         {
@@ -503,11 +503,11 @@ namespace Microsoft.Common
                         }
                     }
 
-                    _obj2 = _obj3;
+                    _child = _item;
                 }
                 #endregion
 
-                _obj = _obj2;
+                _obj = _child;
             }
 
             return _obj;
@@ -531,11 +531,11 @@ namespace Microsoft.Common
                 PropertyInfo _property = _type.GetProperty(_propName);
                 if (_property == null) return null;
 
-                object _obj2 = GetProperty(_obj, _propName);
-                if (_obj2 == null) _obj2 = Assemble.CreateInstance(_property.PropertyType);
-                SetProperty(_obj, _propName, _obj2);                
+                object _child = GetProperty(_obj, _propName);
+                if (_child == null) _child = Assemble.CreateInstance(_property.PropertyType);
+                SetProperty(_obj, _propName, _child);                
 
-                _obj = _obj2;
+                _obj = _child;
             }
 
             return _obj;
@@ -571,8 +571,8 @@ namespace Microsoft.Common
             {
                 // Source members missing from _newData read as null. SetProperty then writes "" to
                 // string fields, null to string properties, and 0 to numeric members.
-                object _val = GetProperty((object)_newData, _p.Name);
-                SetProperty((object)_srcData, _p.Name, _val);
+                object _val = GetProperty(_newData, _p.Name);
+                SetProperty(_srcData, _p.Name, _val);
             }
             return _srcData;
         }
@@ -604,8 +604,7 @@ namespace Microsoft.Common
             DataTable _dt = new DataTable();
             foreach (var _s in _asSortRules)
             {
-                string _sortRule = _s;
-                string[] _asSortRule = _sortRule.Split(' ');
+                string[] _asSortRule = _s.Split(' ');
                 // Every sort column gets the same type, string by default. Numbers then compare as
                 // text, so "10" sorts before "9".
                 DataColumn _dc = new DataColumn(_asSortRule[0], _type);
@@ -616,8 +615,8 @@ namespace Microsoft.Common
             // The Recno column records each item's original position. It is added last to the sort
             // so that equal keys keep their input order, and it is used to map sorted rows back to
             // list items.
-            DataColumn _dc2 = new DataColumn("Recno", typeof(int));
-            _dt.Columns.Add(_dc2);
+            DataColumn _dcRecno = new DataColumn("Recno", typeof(int));
+            _dt.Columns.Add(_dcRecno);
 
             for (int m = 0; m < _list.Count; m++)
             {
@@ -625,9 +624,8 @@ namespace Microsoft.Common
                 _drData["Recno"] = m;
                 foreach (var _s in _asSortRules)
                 {
-                    string _sortRule = _s;
-                    string[] _asSortRule = _sortRule.Split(' ');
-                    string _col = _asSortRule[0]; ;
+                    string[] _asSortRule = _s.Split(' ');
+                    string _col = _asSortRule[0];
 
                     // A null member is stored as DBNull, which sorts before every value.
                     object _val = GetProperty(_list[m], _col);
@@ -656,7 +654,7 @@ namespace Microsoft.Common
                 // This loop removes the front element until the list is empty. The list instance
                 // is then refilled in sorted order, so callers holding a reference to it see the
                 // new order.
-                for (int m = 0; m < _list.Count; m--, m++)
+                while (_list.Count > 0)
                 {
                     _list.RemoveAt(0);
                 }
@@ -710,9 +708,8 @@ namespace Microsoft.Common
                 if (_primaryLinkName.IndexOf(",") < 0) // 单一关联字段
                 {
                     string _valPrim = GetProperty(_p, _primaryLinkName).ToString();
-                    foreach (N _c in _chList)
+                    foreach (N _t in _chList)
                     {
-                        N _t = _c;
                         string _val = GetProperty(_t, _childLinkName).ToString();
                         if (_valPrim.Equals(_val))
                         {
@@ -741,9 +738,8 @@ namespace Microsoft.Common
                         _asRelaVal[i] = GetValue<string>(_p, _asPrimaRelaCN[i]);
                     }
 
-                    foreach (N _c in _chList)
+                    foreach (N _t in _chList)
                     {
-                        N _t = _c;
                         bool _bRela = true;
                         for (int i = 0; i < _asChRelaCN.Length; i++)
                         {
@@ -1105,8 +1101,8 @@ namespace Microsoft.Common
             if (_srcData == null) _srcData = Assemble.CreateInstance(typeof(T)) as T;
             foreach (var _op in _opList)
             {
-                object _pName = (object)GetValue<object>(_op, _propertyName);
-                object _pValue = (object)GetValue<object>(_op, _valueName);
+                object _pName = GetValue<object>(_op, _propertyName);
+                object _pValue = GetValue<object>(_op, _valueName);
                 // Each option's name value becomes the property name to set. Names that match no
                 // member are ignored by SetProperty.
                 Entity.SetProperty(_srcData, _pName.ToString(), _pValue);
@@ -1130,7 +1126,7 @@ namespace Microsoft.Common
             List<T> _listData = new List<T>();
             foreach (T _v in _iEnum)
             {
-                _listData.Add((T)_v);
+                _listData.Add(_v);
             }
 
             return _listData;
@@ -1228,8 +1224,7 @@ namespace Microsoft.Common
                     string _id = "";
                     foreach (var _s in _asPropName)
                     {
-                        string _ns = _s;
-                        string _val = GetValue<string>(_data, _ns);
+                        string _val = GetValue<string>(_data, _s);
                         _id = _id+"_"+ _val;
                     }
                     // Drops the leading '_' added before the first part.
@@ -1363,9 +1358,8 @@ namespace Microsoft.Common
                 // longer appears in _srcList is marked "delete" and added to the result, though it
                 // is never put back into _srcList.
                 Dictionary<string, T> _dicSrcData = ConvertListToDictionary<T>(_srcList, _idPropertyName);
-                foreach (var _t in _initList)
+                foreach (T _data in _initList)
                 {
-                    T _data = _t;
                     object _id = GetProperty(_data, _idPropertyName);
                     if (!_dicSrcData.ContainsKey(_id.ToString()))
                     {
@@ -1376,9 +1370,8 @@ namespace Microsoft.Common
             }
 
             //(3)寻找修改过的行
-            foreach (var _t in _srcList)
+            foreach (T _data in _srcList)
             {
-                T _data = _t;
                 string _id = GetProperty(_data, _idPropertyName).ToString();
                 if (_dicInitData.ContainsKey(_id))
                 {
@@ -1560,8 +1553,7 @@ namespace Microsoft.Common
                     StringBuilder _sbTail = new StringBuilder();
                     foreach (var _s in _asTailCol)
                     {
-                        string _tailCol = _s;
-                        string _val2 = _dr[_tailCol].ToString();
+                        string _val2 = _dr[_s].ToString();
                         if (!string.IsNullOrEmpty(_val2)) _sbTail.Append("," + _val2.Trim());
                     }
                     string _sTail = _sbTail.ToString();
@@ -1602,8 +1594,7 @@ namespace Microsoft.Common
                     StringBuilder _sbTail = new StringBuilder();
                     foreach (var _s in _asTailCol)
                     {
-                        string _tailCol = _s;
-                        string _val2 = GetValue<string>(_o, _tailCol);
+                        string _val2 = GetValue<string>(_o, _s);
                         if (!string.IsNullOrEmpty(_val2)) _sbTail.Append("," + _val2.Trim());
                     }
                     string _sTail = _sbTail.ToString();
@@ -2234,8 +2225,7 @@ namespace Microsoft.Common
                     {
                         // A non-list child is added as-is, including null when the property is
                         // missing, so the merged list can hold nulls.
-                        C _c2 = _p as C;
-                        _listData.Add(_c2);
+                        _listData.Add(_p as C);
                     }
                 }
             }
@@ -2281,8 +2271,7 @@ namespace Microsoft.Common
                     }
                     else
                     {
-                        C _c2 = _p as C;
-                        _listData.Add(_c2);
+                        _listData.Add(_p as C);
                     }
                 }
             }
@@ -2647,7 +2636,6 @@ namespace Microsoft.Common
             // is the object itself. A start index above 0 means a property name comes before the
             // bracket.
             int _iStartIdx = _propertyName.IndexOf("[");
-            int _iEndIdx = _propertyName.IndexOf("]");
             string _sPropName = _propertyName.Substring(0, _iStartIdx);
             SummaryExpressionInfo _sei = GetSummaryExpressionInfo(_propertyName);
             // An invalid expression or a missing list gives "", while zero or several matches give
@@ -2666,8 +2654,7 @@ namespace Microsoft.Common
             if (_list2.Count != 1) return null;
 
             object _val = _list2[0];
-            object _oVal = GetValue<object>(_val, _propertyName2);
-            return _oVal;
+            return GetValue<object>(_val, _propertyName2);
         }
 
         /// <summary>
@@ -2679,7 +2666,6 @@ namespace Microsoft.Common
         static void SetChildListItemPropertyValue(object _data, string _propertyName, object _value)
         {
             int _iStartIdx = _propertyName.IndexOf("[");
-            int _iEndIdx = _propertyName.IndexOf("]");
             string _sPropName = _propertyName.Substring(0, _iStartIdx);
             SummaryExpressionInfo _sei = GetSummaryExpressionInfo(_propertyName);
             if (!_sei.IsValidate) return;
