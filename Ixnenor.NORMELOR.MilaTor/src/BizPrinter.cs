@@ -130,7 +130,7 @@ namespace Ixnenor.NORMELOR.MilaTor
           return;
       }
       //close the printer device
-      _lastRes = _printer. Close();
+      _lastRes = _printer.Close();
 
       _sysInfo = "Close printer:" + _printer.ResultCode + "\n";
       if (_printer.ResultCode != (int)OPOSPOSPrinterConstants.OPOS_SUCCESS)
@@ -196,7 +196,7 @@ namespace Ixnenor.NORMELOR.MilaTor
       }
       // Decodes with the system's default ANSI code page, so callers must encode text in that same
       // code page.
-      return str = Encoding.Default.GetString(b);
+      return Encoding.Default.GetString(b);
     }
 
     public void ClearPrePrintBuffer()
@@ -384,7 +384,7 @@ namespace Ixnenor.NORMELOR.MilaTor
 
     public void PrintLabel(Product product)
     {
-      char estr = Convert.ToChar((int)27);
+      char estr = Convert.ToChar(27);
       if (_logEnable)
       {
         _sysInfo = "Print Label begin:";
@@ -486,7 +486,7 @@ namespace Ixnenor.NORMELOR.MilaTor
     internal void Test()
     {
       _printer.CutPaper(20);
-      _printer.PrintBarCode(2, "示例条码测试",
+      _printer.PrintBarCode((int)OPOSPOSPrinterConstants.OPOS_PN_RECEIPT, "示例条码测试",
         Convert.ToInt16(OPOSPOSPrinterConstants.OPOS_BCS_QRCODE), 20, 20,
         Convert.ToInt16(OPOSPOSPrinterConstants.OPOS_PBC_CENTER), Convert.ToInt16(OPOSPOSPrinterConstants.OPOS_BC_TEXT_BELOW));
       _printer.PageModePrint(Convert.ToInt32(OPOSPOSPrinterConstants.OPOS_PM_STANDARD));
@@ -496,10 +496,10 @@ namespace Ixnenor.NORMELOR.MilaTor
       string data = "";
       _printer.UpdateFirmware(data);
       string pFilePath = "";
-      _printer.PrintBitmap(2,
+      _printer.PrintBitmap((int)OPOSPOSPrinterConstants.OPOS_PN_RECEIPT,
               pFilePath, Convert.ToInt32(OPOSPOSPrinterConstants.OPOS_BM_NORMAL), Convert.ToInt32(OPOSPOSPrinterConstants.OPOS_BC_CENTER));
       string strCode = "1234567890";
-      _printer.PrintBarCode(2, strCode,
+      _printer.PrintBarCode((int)OPOSPOSPrinterConstants.OPOS_PN_RECEIPT, strCode,
                 Convert.ToInt32(OPOSPOSPrinterConstants.OPOS_BCS_QRCODE),
                 20, 20,
                 Convert.ToInt32(OPOSPOSPrinterConstants.OPOS_PBC_CENTER), Convert.ToInt32(OPOSPOSPrinterConstants.OPOS_BC_NONE));
@@ -508,7 +508,7 @@ namespace Ixnenor.NORMELOR.MilaTor
       _printer.ClaimDevice(0);
       int state = _printer.State;
       string Info = _printer.CheckHealthText;
-      _printer.TransactionPrint(2,
+      _printer.TransactionPrint((int)OPOSPOSPrinterConstants.OPOS_PN_RECEIPT,
                 (int)OPOSPOSPrinterConstants.OPOS_TP_TRANSACTION);
       int i = _printer.RecLineChars;
       _printer.ClearOutput();

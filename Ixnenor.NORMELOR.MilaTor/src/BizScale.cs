@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace Ixnenor.NORMELOR.MilaTor
 {
     /// <summary>
-    /// Ixnenor的Scale类,用于对Srcale完成称重、初始化、置零、去皮等
+    /// Ixnenor的Scale类,用于对Scale完成称重、初始化、置零、去皮等
     /// </summary>
 	public class BizScale
 	{
@@ -362,8 +362,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         /// <returns>重量</returns>
         public Decimal GetCurrentWeight()
         {
-            Decimal weight = 0.000M;
-            weight = GetCurrentScaleStatusValue(ScaleCurrentStatusIndex.WEIGHT);
+            Decimal weight = GetCurrentScaleStatusValue(ScaleCurrentStatusIndex.WEIGHT);
             if (_logEnable)
                 _logManager.WriteLog(LogManager.LogFile.Scale, _sysInfo);
             return weight;
@@ -375,11 +374,10 @@ namespace Ixnenor.NORMELOR.MilaTor
         /// <returns>计量单位，0：克（g），1：盎司（oz), 2：英镑（lb)</returns>
         public Decimal GetCurrentWeightUnit()
         {
-            Decimal weight = 0.000M;
-            weight = GetCurrentScaleStatusValue(ScaleCurrentStatusIndex.WEIGHT_UNIT);
+            Decimal unit = GetCurrentScaleStatusValue(ScaleCurrentStatusIndex.WEIGHT_UNIT);
             if (_logEnable)
                 _logManager.WriteLog(LogManager.LogFile.Scale, _sysInfo);
-            return weight;
+            return unit;
         }
 
         /// <summary>
@@ -387,8 +385,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         /// </summary>
         public Decimal GetCurrentTare()
         {
-            Decimal tare = 0.000M;
-            tare = GetCurrentScaleStatusValue(ScaleCurrentStatusIndex.TARE);
+            Decimal tare = GetCurrentScaleStatusValue(ScaleCurrentStatusIndex.TARE);
             if (_logEnable)
                 _logManager.WriteLog(LogManager.LogFile.Scale, _sysInfo);
             return tare;
@@ -433,7 +430,7 @@ namespace Ixnenor.NORMELOR.MilaTor
     }
 
     /// <summary>
-    /// 数据this结构，用于描述Ixnenor this的属性
+    /// 商品数据结构，用于描述Ixnenor商品的属性
     /// </summary>
 	public struct Product
 	{
@@ -455,11 +452,11 @@ namespace Ixnenor.NORMELOR.MilaTor
         /// <summary>
         /// 构造函数
         /// </summary>
-        /// <param name="product_code">this代码</param>
-        /// <param name="product_name">this名称</param>
-        /// <param name="product_short_name">this短名</param>
-        /// <param name="barcode">this条码</param>
-        /// <param name="dept_no">this类别</param>
+        /// <param name="product_code">商品代码</param>
+        /// <param name="product_name">商品名称</param>
+        /// <param name="product_short_name">商品短名</param>
+        /// <param name="barcode">商品条码</param>
+        /// <param name="dept_no">商品类别</param>
         /// <param name="nUnit">计量单位</param>
         /// <param name="spec">规格</param>
         /// <param name="prod_addres">生产地</param>
@@ -486,7 +483,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         }
 
         /// <summary>
-        /// this代码
+        /// 商品代码
         /// </summary>
         public String ProdCode
         {
@@ -494,7 +491,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         }
 
         /// <summary>
-        /// this名称
+        /// 商品名称
         /// </summary>
         public String ProdName
         {
@@ -502,7 +499,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         }
 
         /// <summary>
-        /// this短名
+        /// 商品短名
         /// </summary>
         public String ShortName
         {
@@ -510,7 +507,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         }
 
         /// <summary>
-        /// this条码
+        /// 商品条码
         /// </summary>
         public String BarCode
         {
@@ -518,7 +515,7 @@ namespace Ixnenor.NORMELOR.MilaTor
         }
 
         /// <summary>
-        /// this类别
+        /// 商品类别
         /// </summary>
         public String DepNo
         {
